@@ -168,11 +168,13 @@ public class AdManager : MonoBehaviour {
                 break;
             // If finished.
             case ShowResult.Finished:
+                GameManager.instance.DoubleCoins();
                 break;
             // If failed.
             case ShowResult.Failed:
                 break;
         }
+        MenuController.instance.DoubleCoinsNo();
     }
     
     // Removes the ads when this object is destroyed.

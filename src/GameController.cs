@@ -53,7 +53,7 @@ public class GameController : MonoBehaviour
 
 		if (deviceAspectRatio < 1.5)
 		{
-			deviceType = "Tablet";
+			deviceType = "tablet";
 		}
 	}
 

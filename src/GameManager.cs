@@ -1213,6 +1213,7 @@ public class GameManager : MonoBehaviour
         CalculateCoins();
 
         CalculateMaximumScore();
+        GameController.instance.firstGame = false;
         SaveLoadManager.SetPlayerInfo();
         SaveLoadManager.ClearGameData();
 

@@ -1,0 +1,54 @@
+using UnityEngine;
+
+/// <summary>
+/// Achievements and leaderboard of the game services (Google Play Games on Android).
+/// </summary>
+public class GameServicesManager : MonoBehaviour
+{
+    // Id of the leaderboard of the game.
+    private const string leaderboardId = "YOUR_LEADERBOARD_ID";
+
+    // Singleton.
+    public static GameServicesManager instance = null;
+
+    void Awake()
+    {
+        // Singleton.
+        if (instance == null)
+        {
+            instance = this;
+            DontDestroyOnLoad(gameObject);
+        }
+        else if (instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+    }
+
+    /// <summary>
+    /// Reports the achievement as complete.
+    /// </summary>
+    /// <param name="id">Id of the achievement.</param>
+    public void UnlockAchievement(string id)
+    {
+        Social.ReportProgress(id, 100.0, success => { });
+    }
+
+    /// <summary>
+    /// Posts the score to the leaderboard.
+    /// </summary>
+    /// <param name="score">Score of the player.</param>
+    public void PostScoreToLeaderBoard(int score)
+    {
+        Social.ReportScore(score, leaderboardId, success => { });
+    }
+
+    /// <summary>
+    /// Shows the leaderboards.
+    /// </summary>
+    public void ShowLeaderboards()
+    {
+        Social.ShowLeaderboardUI();
+    }
+}

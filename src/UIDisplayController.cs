@@ -1,0 +1,23 @@
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// Display of the home screen.
+/// </summary>
+public class UIDisplayController : MonoBehaviour
+{
+    public TextMeshPro coinCountText;           // Coins of the player.
+
+    void Start()
+    {
+        UpdateCoinCountText();
+    }
+
+    /// <summary>
+    /// Shows the player's total coin count.
+    /// </summary>
+    public void UpdateCoinCountText()
+    {
+        coinCountText.text = GameManager.instance.totalCoinCount.ToString();
+    }
+}
