@@ -162,7 +162,10 @@ public class MainSceneTests
         Host.Button("UnlockGift");
         Assert.Equal(500, Game.totalCoinCount);
         GameObject brush = GameObject.FindWithTag("BrushGift");
-        Assert.NotNull(brush);
+        Vector3 box = brush.transform.position;
+        Host.Drag(brush.name, "Grid_1_1");
+        Assert.Equal(box.y, brush.transform.position.y, 3);
+        Assert.True(Game.giftOpened);
         Host.Drag(brush.name, "Grid_2_2");
         Assert.Equal(Game.giftIndex, Outer(2, 2));
         Assert.False(Game.thereIsGift);
@@ -291,6 +294,7 @@ public class MainSceneTests
         Host.Drag("NextRing_1", "Grid_2_0");
         Assert.Equal(91 - 18, Game.allTimeBestMatchChainScore);
         Assert.Equal(91 - 18, Game.bestMatchSetup.matchChainScore);
+        Assert.Equal(new[] { 0, 4 }, Game.bestMatchSetup.matchDroppedRing.Take(2));
 
         // As long with more points (four in the second round) is.
         Board(new[] { 0, 0, 0, 1 }, new[] { 1, 0, 2, 1 }, new[] { 1, 1, 0, 2 }, new[] { 1, 2, 0, 2 }, new[] { 1, 3, 0, 2 });
