@@ -873,9 +873,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
         static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         static float Divide(float value, float scale) => scale == 0 ? 0 : value / scale;
     }
@@ -1073,7 +1070,6 @@ namespace UnityEngine
 
         public void Play(string stateName) => playedState = stateName;
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool value) && value;
     }
 
     public sealed class ParticleSystem : Component
@@ -1289,7 +1285,7 @@ namespace UnityEngine
         public static float dpi = 420;
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxEditor = 16 }
+    public enum RuntimePlatform { Android = 11 }
 
     public static class Application
     {
