@@ -179,7 +179,7 @@ public static class Scenes
         bp.nextRingTransform[2] = Obj("NextRingSlot_2", 1.3f, SlotY).transform;
         bp.nextRingTransform[3] = Obj("NextRingSlot_3", 2.0f, SlotY).transform;
 
-        // Gift box and progress ring. The replay paints the recorded colour, so one brush serves every index.
+        // Gift box and progress ring: [0] the hammer, [k] a brush (the replay paints the recorded colour).
         GameObject giftBox = Obj("GiftBox", GiftBoxX, GiftBoxY);
         BM_CircularProgressBar progressBar = giftBox.AddComponent<BM_CircularProgressBar>();
         progressBar.leftRingOff = Child(giftBox, "LeftRingOff");
@@ -187,11 +187,13 @@ public static class Scenes
         progressBar.giftBoxOnImage = Child(giftBox, "GiftBoxOn");
         progressBar.giftBoxOnImage.SetActive(false);
         progressBar.giftBoxOffImage = Child(giftBox, "GiftBoxOff");
-        GameObject brush = BMBrushPrefab("Brush", 1f);
-        GameObject brushHD = BMBrushPrefab("BrushHD", 0.5f);
+        GameObject brush = BMGiftPrefab("Brush", "BrushGift", 1f);
+        GameObject brushHD = BMGiftPrefab("BrushHD", "BrushGift", 0.5f);
         progressBar.giftPrefabs = new GameObject[Colors.Length];
         progressBar.giftPrefabsHD = new GameObject[Colors.Length];
-        for (int i = 0; i < Colors.Length; i++)
+        progressBar.giftPrefabs[0] = BMGiftPrefab("Hammer", "HammerGift", 1f);
+        progressBar.giftPrefabsHD[0] = BMGiftPrefab("HammerHD", "HammerGift", 0.5f);
+        for (int i = 1; i < Colors.Length; i++)
         {
             progressBar.giftPrefabs[i] = brush;
             progressBar.giftPrefabsHD[i] = brushHD;
@@ -361,12 +363,12 @@ public static class Scenes
         return Player.MakePrefab(ring);
     }
 
-    static GameObject BMBrushPrefab(string name, float scale)
+    static GameObject BMGiftPrefab(string name, string tag, float scale)
     {
-        GameObject brush = new GameObject(name);
-        brush.tag = "BrushGift";
-        brush.transform.localScale = scale * Vector3.one;
-        return Player.MakePrefab(brush);
+        GameObject gift = new GameObject(name);
+        gift.tag = tag;
+        gift.transform.localScale = scale * Vector3.one;
+        return Player.MakePrefab(gift);
     }
 
     /// <summary>

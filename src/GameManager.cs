@@ -287,6 +287,7 @@ public class GameManager : MonoBehaviour
             else if (brushIsUsed)
             {
                 brushIsUsed = false;
+                scoreBeforeMatch = score;
 
                 CheckMatch(paintedRingObject);
 

@@ -18,6 +18,9 @@ public class GameServicesManager : MonoBehaviour
         {
             instance = this;
             DontDestroyOnLoad(gameObject);
+
+            // Signs the player in to the game services.
+            Social.localUser.Authenticate(success => { });
         }
         else if (instance != this)
         {

@@ -352,7 +352,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every object not kept by DontDestroyOnLoad (prefabs too), runs the builder with Awake held back,
-        /// gives null serializable lists and arrays an empty value, then sends Awake and OnEnable in creation order.
+        /// gives null serializable lists and arrays an empty value, then sends Awake and OnEnable in creation order
+        /// and plays the scene's AudioSources set to playOnAwake, but those whose object destroyed itself in Awake.
         /// </summary>
         static void LoadPendingScene()
         {
@@ -376,11 +377,14 @@ namespace UnityEngine
             }
             foreach (Component c in built)
                 FillNullCollections(c);
-            built.Clear();
 
             foreach (MonoBehaviour mb in scripts.ToArray())
                 Sync(mb);
             ProcessDestroys();
+            foreach (Component c in built)
+                if (c is AudioSource source && source.playOnAwake && !source.isDestroyed)
+                    source.Play();
+            built.Clear();
         }
 
         // ---------------------------------------------------------------- Instantiate and serialized fields
@@ -1088,6 +1092,9 @@ namespace UnityEngine
         public float pitch = 1;
         public bool mute;
 
+        /// <summary>Played when its scene has loaded, after the Awakes.</summary>
+        public bool playOnAwake = true;
+
         public bool isPlaying { get; private set; }
 
         public void Play()
@@ -1374,22 +1381,34 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The game services' achievements and leaderboards: the sign-in service is not rebuilt; what is reported is
-    /// kept, and ShowLeaderboardUI prints it as one "[leaderboard] ..." line.
+    /// The game services' achievements and leaderboards: the sign-in service is not rebuilt, signing in always
+    /// succeeds; what is reported once signed in is kept, and ShowLeaderboardUI prints it as one "[leaderboard] ..." line.
     /// </summary>
     public static class Social
     {
         static readonly Dictionary<string, long> bestScores = new Dictionary<string, long>();
         static readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
 
+        public static readonly LocalUser localUser = new LocalUser();
+
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
+            if (!localUser.authenticated)
+            {
+                callback?.Invoke(false);
+                return;
+            }
             achievements[achievementID] = achievements.TryGetValue(achievementID, out double old) ? Math.Max(old, progress) : progress;
             callback?.Invoke(true);
         }
 
         public static void ReportScore(long score, string board, Action<bool> callback)
         {
+            if (!localUser.authenticated)
+            {
+                callback?.Invoke(false);
+                return;
+            }
             if (!bestScores.TryGetValue(board, out long best) || score > best)
                 bestScores[board] = score;
             callback?.Invoke(true);
@@ -1407,6 +1426,19 @@ namespace UnityEngine
         {
             bestScores.Clear();
             achievements.Clear();
+            localUser.authenticated = false;
+        }
+    }
+
+    /// <summary>The player of the game services.</summary>
+    public sealed class LocalUser
+    {
+        public bool authenticated { get; internal set; }
+
+        public void Authenticate(Action<bool> callback)
+        {
+            authenticated = true;
+            callback?.Invoke(true);
         }
     }
 }

@@ -47,15 +47,35 @@ public class BestMatchSceneTests
         Host.Button("UnlockGift");
         int k = Game.giftIndex, m = (k + 1) % 5 + 1;
         Board(new[] { 0, 0, 0, k }, new[] { 1, 0, m, k }, new[] { 2, 0, 0, k % 5 + 1 }, new[] { 1, 1, 0, m }, new[] { 1, 2, 0, m });
+        int before = Game.score;
         Host.Drag(GameObject.FindWithTag("BrushGift").name, "Grid_2_0");
         int score = Game.score;
 
         Watch(dir);
+        Assert.Equal(score - before, Replay.matchChainScore);
         Host.Tap("PlayButton");
         Host.Wait(3);
         Assert.Equal(score.ToString(), Replay.scoreText.text);
         Assert.Empty(Replay.ringsOnBoard);
         Assert.Null(GameObject.FindWithTag("BrushGift"));
+    }
+
+    [Fact]
+    public void ReplayShowsTheHammerThatWasOut()
+    {
+        string dir = NewGame();
+        Game.giftBoxController.firstGift = false;
+        Game.giftBoxController.secondGift = true;
+        Game.giftScore = 297;
+        Host.Drag("NextRing_1", "Grid_4_4");
+        Host.Button("OpenPopupGift");
+        Host.Button("UnlockGift");
+        Board(new[] { 0, 0, 0, 1 }, new[] { 1, 0, 2, 1 }, new[] { 1, 1, 0, 2 }, new[] { 1, 2, 0, 2 });
+        Next(0, 1);
+        Host.Drag("NextRing_1", "Grid_2_0");
+
+        Watch(dir);
+        Assert.NotNull(GameObject.FindWithTag("HammerGift"));
     }
 
     [Fact]
@@ -77,8 +97,7 @@ public class BestMatchSceneTests
         Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
         Assert.True(Game.home.activeSelf);
 
-        Host.Button("WatchBestMatch");
-        Host.Back();
+        Assert.DoesNotContain("[sound] music", Output(() => { Host.Button("WatchBestMatch"); Host.Back(); }));
         Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
     }
 }

@@ -340,14 +340,15 @@ public class MainSceneTests
     [Fact]
     public void SoundSettingsMuteEffectsAndMusic()
     {
-        string dir = NewGame();
+        string dir = null;
+        Assert.Contains("[sound] music", Output(() => dir = NewGame()));
         Board();
         Assert.Contains("[sound] dropSound", Output(() => Host.Drag("NextRing_1", "Grid_2_2")));
 
         PlayerPrefs.SetInt("SoundFXOn", 0);
         PlayerPrefs.SetInt("MusicOn", 0);
         PlayerPrefs.Save();
-        NewGame(dir);
+        Assert.DoesNotContain("[sound] music", Output(() => NewGame(dir)));
         Board();
         Assert.DoesNotContain("[sound] dropSound", Output(() => Host.Drag("NextRing_1", "Grid_0_2")));
         Assert.True(SoundManager.instance.musicSource.mute);
