@@ -198,7 +198,7 @@ public static class Scenes
             progressBar.giftPrefabs[i] = brush;
             progressBar.giftPrefabsHD[i] = brushHD;
         }
-        Blanks(progressBar, "leftRingOn", "rightRingOn");
+        Blanks(progressBar);
         bp.circularProgressBar = progressBar;
 
         Blanks(bp);
@@ -272,7 +272,7 @@ public static class Scenes
         cellManager.outerRingRenderer = Child(inner, "OuterRing").AddComponent<SpriteRenderer>();
         inner.SetActive(false);
 
-        Blanks(cellManager, "matchGlowFX", "highlighterAnimator");
+        Blanks(cellManager);
         return Player.MakePrefab(cell);
     }
 

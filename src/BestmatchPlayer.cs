@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using TMPro;
 
-/// <summary>
-/// Manager of the BestMatchScene: sets up the board saved before the best match and replays the match.
-/// </summary>
 public class BestmatchPlayer : MonoBehaviour
 {
     /// <summary>
@@ -154,7 +151,6 @@ public class BestmatchPlayer : MonoBehaviour
 
             int xCoord = droppedRingObject.xCoord;
             int yCoord = droppedRingObject.yCoord;
-            droppedRingObject.gM = grids2D[xCoord, yCoord];
             ringsOnBoard2D[xCoord, yCoord] = droppedRingObject;
             ringsOnBoard.Add(droppedRingObject);
             grids2D[xCoord, yCoord].ringWithin = droppedRingObject;

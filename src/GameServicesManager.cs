@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Achievements and leaderboard of the game services (Google Play Games on Android).
-/// </summary>
 public class GameServicesManager : MonoBehaviour
 {
     // Id of the leaderboard of the game.

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Gift box beside the progress ring: shows when a gift is ready and opens the chosen gift.
-/// </summary>
 public class GiftBoxController : MonoBehaviour {
 
     public GameObject giftBoxOnImage;           // Gift box we want to show.

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-/// <summary>
-/// Script of an opened gift (a brush or the hammer), dragged with Drag and dropped on a ring of the board.
-/// </summary>
 public class GiftController : MonoBehaviour
 {
     private Vector3 pickUpPosition;                                 // Where the gift was picked up.

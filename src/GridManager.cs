@@ -9,10 +9,8 @@ public class GridManager : MonoBehaviour {
 
     public ParticleSystem breakFX;              // Breaking FX of the tile.
     public ParticleSystem matchFX;              // Breaking FX of the ring.
-    public ParticleSystem matchGlowFX;          // Glow FX of the ring.
 
     public GameObject highlighter;              // Highligher of the Tile.
-    public Animator highlighterAnimator;        // Animator of the highlighter object.
 
     public Animator paintAnimator;              // Animator of the brush.
     public SpriteRenderer paintAnimationRenderer;    // Renderer of the paint animation.
@@ -27,10 +25,6 @@ public class GridManager : MonoBehaviour {
 
     // Ring in the tile.
     public RingObjectController ringWithin;
-
-    public void Awake()
-    {
-    }
 
     public void Update()
     {

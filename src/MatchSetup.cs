@@ -1,10 +1,7 @@
-/// <summary>
-/// Snapshot of the board just before the best match of a game, saved so that the match can be replayed in the BestMatchScene.
-/// </summary>
 [System.Serializable]
 public class MatchSetup
 {
-    public int matchScore;                      // Score before the move that started the match.
+    public int matchScore;                      // Score after the move (a drop's 3 points included), before its matches.
     public bool matchThereIsGift;               // Was there a gift ready?
     public bool matchGiftOpened;                // Was the gift opened?
     public int matchGiftIndex;                  // Index of the opened gift.

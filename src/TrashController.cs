@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Script of the trash can, where the next ring can be thrown away for coins.
-/// </summary>
 public class TrashController : MonoBehaviour
 {
     /// <summary>

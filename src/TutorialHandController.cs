@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-/// <summary>
-/// Tutorial of the first game: a hand shows where to drop the next ring, step by step.
-/// </summary>
 public class TutorialHandController : MonoBehaviour
 {
     public GameObject tutorHand;                // Hand that shows the move.

@@ -1,9 +1,6 @@
 using UnityEngine;
 using TMPro;
 
-/// <summary>
-/// Display of the home screen.
-/// </summary>
 public class UIDisplayController : MonoBehaviour
 {
     public TextMeshPro coinCountText;           // Coins of the player.

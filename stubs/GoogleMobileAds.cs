@@ -19,19 +19,12 @@ namespace GoogleMobileAds.Api
 
     public class AdSize
     {
-        public static readonly AdSize Banner = new AdSize(320, 50);
-        public static readonly AdSize Leaderboard = new AdSize(728, 90);
+        public static readonly AdSize Banner = new AdSize("320x50");
+        public static readonly AdSize Leaderboard = new AdSize("728x90");
 
-        readonly int width;
-        readonly int height;
+        internal readonly string size;
 
-        public AdSize(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public override string ToString() => width + "x" + height;
+        AdSize(string size) => this.size = size;
     }
 
     public enum AdPosition
@@ -41,7 +34,6 @@ namespace GoogleMobileAds.Api
 
     public class AdFailedToLoadEventArgs : EventArgs
     {
-        public string Message;
     }
 
     /// <summary>A banner; loading always succeeds, so OnAdFailedToLoad is never raised.</summary>
@@ -56,7 +48,7 @@ namespace GoogleMobileAds.Api
 
         public BannerView(string adUnitId, AdSize adSize, AdPosition position)
         {
-            where = adSize + " at the " + position.ToString().ToLowerInvariant();
+            where = adSize.size + " at the " + position.ToString().ToLowerInvariant();
         }
 
         public void LoadAd(AdRequest request) => Print("loaded");

@@ -21,7 +21,7 @@ namespace UnityEngine
     public static class Player
     {
         /// <summary>Simulated seconds a frame advances Time.time.</summary>
-        public static float frameTime = 0.02f;
+        internal static float frameTime = 0.02f;
 
         const double Epsilon = 1e-5;                // slack for comparing the float-stepped clock with due times
 
@@ -126,7 +126,7 @@ namespace UnityEngine
         }
 
         /// <summary>Every live non-prefab object, in creation order.</summary>
-        public static List<GameObject> Objects() => objects.Where(go => !go.isPrefab).ToList();
+        internal static List<GameObject> Objects() => objects.Where(go => !go.isPrefab).ToList();
 
         /// <summary>Marks go and its children as a prefab (an asset): no messages, not found by tag, Find or picking.</summary>
         public static GameObject MakePrefab(GameObject go)
@@ -390,7 +390,7 @@ namespace UnityEngine
         // ---------------------------------------------------------------- Instantiate and serialized fields
 
         /// <summary>Clones the original's object with its children and components, as Object.Instantiate does.</summary>
-        internal static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
+        internal static Object Clone(Object original, Vector3 position, Quaternion rotation)
         {
             GameObject source = original is Component comp ? comp.gameObject : original as GameObject;
             if (source is null)
@@ -400,8 +400,8 @@ namespace UnityEngine
             var pairs = new List<(Component, Component)>();
             GameObject copy = CloneTree(source, null, map, pairs);
             copy.name = source.name + "(Clone)";
-            copy.transform.localPosition = place ? position : source.transform.position;
-            copy.transform.rotation = place ? rotation : source.transform.rotation;
+            copy.transform.localPosition = position;
+            copy.transform.rotation = rotation;
 
             foreach ((Component from, Component to) in pairs)
                 foreach (FieldInfo f in SerializedFields(from.GetType()))
@@ -685,12 +685,10 @@ namespace UnityEngine
 
         public virtual string name { get; set; }
 
-        public static implicit operator bool(Object exists) => !IsNull(exists);
         public static bool operator ==(Object x, Object y) => Same(x, y);
         public static bool operator !=(Object x, Object y) => !Same(x, y);
         public override bool Equals(object other) => other is Object obj ? Same(this, obj) : other == null && isDestroyed;
         public override int GetHashCode() => id;
-        public override string ToString() => name + " (" + GetType().Name + ")";
         static bool IsNull(Object o) => o is null || o.isDestroyed;
 
         static bool Same(Object x, Object y)
@@ -703,8 +701,7 @@ namespace UnityEngine
         }
 
         /// <summary>Clones the object (or the component's object) with its children; the clone gets Awake/OnEnable at once if active.</summary>
-        public static T Instantiate<T>(T original) where T : Object => (T)Player.Clone(original, false, default, default);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Player.Clone(original, true, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Player.Clone(original, position, rotation);
 
         /// <summary>Destroys the object at the end of the frame.</summary>
         public static void Destroy(Object obj)
@@ -732,8 +729,6 @@ namespace UnityEngine
         internal bool activeSelfField = true;
         internal bool isPrefab;
         internal bool dontDestroyOnLoad;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -812,14 +807,7 @@ namespace UnityEngine
             set => m_GameObject.name = value;
         }
 
-        public string tag
-        {
-            get => m_GameObject.tag;
-            set => m_GameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => m_GameObject.tag == tag;
-        public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
     }
 
@@ -839,7 +827,7 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
         public Quaternion rotation { get; set; } = Quaternion.identity;
 
-        public Vector3 lossyScale => m_Parent is null ? localScale : Scale(m_Parent.lossyScale, localScale);
+        internal Vector3 lossyScale => m_Parent is null ? localScale : Scale(m_Parent.lossyScale, localScale);
 
         public Vector3 position
         {
@@ -900,7 +888,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
+        internal bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
     }
 
     /// <summary>Base of the game's scripts: messages are found by name, public or private.</summary>
@@ -1045,13 +1033,13 @@ namespace UnityEngine
         /// <summary>The sprite's size before scaling.</summary>
         public Vector2 size = new Vector2(1, 1);
 
-        /// <summary>Centered on the object; size = sprite size x the object's lossy scale.</summary>
+        /// <summary>Size = sprite size x the object's lossy scale.</summary>
         public Bounds bounds
         {
             get
             {
                 Vector3 s = transform.lossyScale;
-                return new Bounds(transform.position, new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
+                return new Bounds { size = new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0) };
             }
         }
     }
@@ -1059,30 +1047,23 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds
     {
-        public Vector3 center;
         public Vector3 size;
-
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
     }
 
     public sealed class Animator : Behaviour
     {
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
         /// <summary>Stand-in only: the state last given to Play (null before any).</summary>
         public string playedState { get; private set; }
 
         public void Play(string stateName) => playedState = stateName;
-        public void SetBool(string name, bool value) => bools[name] = value;
+        public void SetBool(string name, bool value) { }
     }
 
     public sealed class ParticleSystem : Component
     {
         public Color startColor = Color.white;
 
-        public bool isPlaying { get; private set; }
-
-        public void Play() => isPlaying = true;
+        public void Play() { }
     }
 
     /// <summary>Plays clips: the loudspeaker's part is a printed line "[sound] clip name".</summary>
@@ -1095,18 +1076,13 @@ namespace UnityEngine
         /// <summary>Played when its scene has loaded, after the Awakes.</summary>
         public bool playOnAwake = true;
 
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            if (clip is null || !isActiveAndEnabled)
-                return;
-            isPlaying = true;
-            if (!mute)
+            if (!(clip is null) && isActiveAndEnabled && !mute)
                 Console.WriteLine("[sound] " + clip.name);
         }
 
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
     }
 
     /// <summary>A sound asset; only its name is kept.</summary>
@@ -1142,39 +1118,25 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static bool operator ==(Vector2 a, Vector2 b) => Collider2D.SquaredDistance(a, b) < 1e-10f;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>
+    public struct Vector3
     {
         public float x, y, z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
-        public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            Vector3 d = a - b;
-            return d.x * d.x + d.y * d.y + d.z * d.z < 1e-10f;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
         /// <summary>a + (b - a) * t, with t clamped to [0, 1].</summary>
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
@@ -1188,33 +1150,26 @@ namespace UnityEngine
             Vector3 d = a - b;
             return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
         }
-
-        public bool Equals(Vector3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
-        public override bool Equals(object other) => other is Vector3 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
         /// <summary>Rotation by z, then x, then y degrees, as Unity composes Euler angles.</summary>
-        public static Quaternion Euler(float x, float y, float z)
+        public static Quaternion Euler(Vector3 euler)
         {
-            double hx = x * Math.PI / 360, hy = y * Math.PI / 360, hz = z * Math.PI / 360;
+            double hx = euler.x * Math.PI / 360, hy = euler.y * Math.PI / 360, hz = euler.z * Math.PI / 360;
             var qx = new Quaternion((float)Math.Sin(hx), 0, 0, (float)Math.Cos(hx));
             var qy = new Quaternion(0, (float)Math.Sin(hy), 0, (float)Math.Cos(hy));
             var qz = new Quaternion(0, 0, (float)Math.Sin(hz), (float)Math.Cos(hz));
             return Multiply(Multiply(qy, qx), qz);
         }
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         static Quaternion Multiply(Quaternion a, Quaternion b)
         {
@@ -1224,31 +1179,16 @@ namespace UnityEngine
                 a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
                 a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 1 - 1e-6f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-        public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public float r, g, b, a;
 
-        public Color(float r, float g, float b) : this(r, g, b, 1) { }
-
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
-        public static Color white => new Color(1, 1, 1, 1);
-        public static bool operator ==(Color x, Color y) => x.Equals(y);
-        public static bool operator !=(Color x, Color y) => !x.Equals(y);
-        public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
-        public override bool Equals(object other) => other is Color c && Equals(c);
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+        internal static Color white => new Color(1, 1, 1, 1);
     }
 
     public static class Mathf
