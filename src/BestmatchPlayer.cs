@@ -518,7 +518,7 @@ public class BestmatchPlayer : MonoBehaviour
                 bonusScoreAnimator.Play("BonusPointsBounce");
                 SoundManager.instance.PlayBonusSound(bonusSound);
             }
-            else if (matchRound > bonusCount)
+            else if (matchRound >= bonusCount)
             {
                 bonusAmount = bonusList[bonusCount - 1];
                 bonusScoreText.text = "+ " + bonusAmount;

@@ -946,7 +946,7 @@ public class GameManager : MonoBehaviour
                 bonusScoreAnimator.Play("BonusPointsBounce");
                 SoundManager.instance.PlayBonusSound(bonusSound);
             }
-            else if (matchRound > bonusCount)
+            else if (matchRound >= bonusCount)
             {
                 bonusAmount = bonusList[bonusCount - 1];
                 bonusScoreText.text = "+ " + bonusAmount;
