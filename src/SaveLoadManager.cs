@@ -142,7 +142,7 @@ public static class SaveLoadManager{
         {
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.Binder = new SaveDataBinder();
-            FileStream stream = new FileStream(Application.persistentDataPath + "/playerInfo.sav", FileMode.Open);
+            using FileStream stream = new FileStream(Application.persistentDataPath + "/playerInfo.sav", FileMode.Open);
 
             PlayerInfo playerInfo = formatter.Deserialize(stream) as PlayerInfo;
             stream.Close();
@@ -196,7 +196,7 @@ public static class SaveLoadManager{
         {
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.Binder = new SaveDataBinder();
-            FileStream stream = new FileStream(Application.persistentDataPath + "/game.sav", FileMode.Open);
+            using FileStream stream = new FileStream(Application.persistentDataPath + "/game.sav", FileMode.Open);
 
             GameData gameData = formatter.Deserialize(stream) as GameData;
             stream.Close();
@@ -256,7 +256,7 @@ public static class SaveLoadManager{
         {
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.Binder = new SaveDataBinder();
-            FileStream stream = new FileStream(Application.persistentDataPath + "/bestMatch.sav", FileMode.Open);
+            using FileStream stream = new FileStream(Application.persistentDataPath + "/bestMatch.sav", FileMode.Open);
 
             MatchSetup tmp = formatter.Deserialize(stream) as MatchSetup;
             stream.Close();
@@ -323,7 +323,7 @@ public static class SaveLoadManager{
         {
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.Binder = new SaveDataBinder();
-            FileStream stream = new FileStream(Application.persistentDataPath + "/allTimeBestMatch.sav", FileMode.Open);
+            using FileStream stream = new FileStream(Application.persistentDataPath + "/allTimeBestMatch.sav", FileMode.Open);
 
             MatchSetup tmp = formatter.Deserialize(stream) as MatchSetup;
             stream.Close();
