@@ -91,6 +91,7 @@ public class AdManager : MonoBehaviour {
     {
         if (this.bannerView != null)
             this.bannerView.Destroy();
+        this.bannerView = null;
     }
 
     // Sends a request for interstitial.
@@ -140,6 +141,7 @@ public class AdManager : MonoBehaviour {
                 // Destroy the banner view.
                 if (bannerView != null)
                     bannerView.Destroy();
+                bannerView = null;
 
                 // Destroy the interstitial.
                 if (interstitial != null)

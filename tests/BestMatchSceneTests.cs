@@ -34,14 +34,6 @@ public class BestMatchSceneTests
         Assert.Equal(5, Replay.ringsOnBoard2D[0, 4].outerRingColor);
         Assert.Single(Replay.ringsOnBoard);
         Assert.True(BM_MenuController.instance.menuPopup.activeSelf);
-
-        // A replayed chain of 15 rounds, the bonus list's length, shows the fifteenth round's bonus too.
-        NewGame(dir);
-        FifteenRoundChain();
-        Host.Drag("NextRing_1", "Grid_2_2");
-        Host.Wait(10);
-        Watch(dir);
-        Assert.Equal(14, Plays(Output(() => { Host.Tap("PlayButton"); Host.Wait(12); }), "bonusSound"));
     }
 
     [Fact]

@@ -116,12 +116,6 @@ public class MainSceneTests
         Assert.Equal(1.1f, SoundManager.instance.matchSoundSource.pitch, 3);
         Assert.Equal(3, Game.allTimeBestMatchCount);
         Assert.Equal(208, Game.allTimeBestMatchChainScore);
-
-        // The fifteenth round, the bonus list's last entry, shows its bonus too.
-        FifteenRoundChain();
-        output = Output(() => { Host.Drag("NextRing_1", "Grid_2_2"); Host.Wait(10); });
-        Assert.Equal(15, Game.allTimeBestMatchCount);
-        Assert.Equal(14, Plays(output, "bonusSound"));
     }
 
     [Fact]

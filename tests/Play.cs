@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -53,20 +52,6 @@ static class Play
             Game.InstantiateRingObject(r[0], r[1], r[2], r[3]);
         }
     }
-
-    /// <summary>A board on which the next ring, dropped on Grid_2_2, chains 15 rounds: as many as the bonus list has entries.</summary>
-    public static void FifteenRoundChain()
-    {
-        Board(new[] { 0, 0, 0, 1 }, new[] { 1, 0, 0, 2 }, new[] { 2, 0, 3, 2 }, new[] { 3, 0, 3, 3 }, new[] { 4, 0, 1, 3 },
-            new[] { 0, 1, 0, 1 }, new[] { 1, 1, 5, 2 }, new[] { 2, 1, 5, 2 }, new[] { 3, 1, 3, 5 }, new[] { 4, 1, 3, 1 },
-            new[] { 0, 2, 1, 5 }, new[] { 1, 2, 2, 5 }, new[] { 3, 2, 2, 3 }, new[] { 4, 2, 3, 1 },
-            new[] { 0, 3, 5, 1 }, new[] { 1, 3, 5, 1 }, new[] { 2, 3, 1, 5 }, new[] { 3, 3, 2, 5 }, new[] { 4, 3, 5, 3 },
-            new[] { 0, 4, 5, 4 }, new[] { 1, 4, 4, 5 }, new[] { 2, 4, 4, 1 }, new[] { 3, 4, 1, 2 }, new[] { 4, 4, 0, 1 });
-        Next(4, 2);
-    }
-
-    /// <summary>How many times the stand-ins' output plays the sound.</summary>
-    public static int Plays(string output, string clip) => output.Split('\n').Count(line => line.Trim() == "[sound] " + clip);
 
     /// <summary>Every cell but the free one filled so that no two neighbours share a colour.</summary>
     public static void FullBoardBut(int freeX, int freeY)

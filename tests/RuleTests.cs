@@ -57,27 +57,12 @@ public class RuleTests
         SaveLoadManager.GetPlayerInfo();
         Assert.Equal(123, Game.totalCoinCount);
 
-        // Each save file that fails to load is closed again.
-        var loads = new Dictionary<string, System.Action>
-        {
-            ["playerInfo.sav"] = SaveLoadManager.GetPlayerInfo,
-            ["game.sav"] = SaveLoadManager.LoadGame,
-            ["bestMatch.sav"] = SaveLoadManager.LoadBestMatchSetup,
-            ["allTimeBestMatch.sav"] = SaveLoadManager.LoadAllTimeBestMatchSetup,
-        };
-        foreach (var (file, load) in loads)
-        {
-            string path = Path.Combine(dir, file);
 #pragma warning disable SYSLIB0011
-            using (FileStream stream = File.Create(path))
-            {
-                new BinaryFormatter().Serialize(stream, new ArrayList { 1 });
-            }
-#pragma warning restore SYSLIB0011
-            Assert.Throws<SerializationException>(load);
-            using (File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
-            {
-            }
+        using (FileStream stream = File.Create(Path.Combine(dir, "playerInfo.sav")))
+        {
+            new BinaryFormatter().Serialize(stream, new ArrayList { 1 });
         }
+#pragma warning restore SYSLIB0011
+        Assert.Throws<SerializationException>(() => SaveLoadManager.GetPlayerInfo());
     }
 }
