@@ -159,8 +159,8 @@ public class BestmatchPlayer : MonoBehaviour
 
             for (int j = 0; j < droppedRingObject.neighbors.Count; j++)
             {
-                BM_RingObjectController room = droppedRingObject.neighbors[j];
-                room.AddNeighbor(droppedRingObject);
+                BM_RingObjectController neighbor = droppedRingObject.neighbors[j];
+                neighbor.AddNeighbor(droppedRingObject);
             }
 
             CheckMatch(droppedRingObject);

@@ -270,8 +270,8 @@ public class GameManager : MonoBehaviour
 
                 for (int j = 0; j < droppedRingObject.neighbors.Count; j++)
                 {
-                    RingObjectController room = droppedRingObject.neighbors[j];
-                    room.AddNeighbor(droppedRingObject);
+                    RingObjectController neighbor = droppedRingObject.neighbors[j];
+                    neighbor.AddNeighbor(droppedRingObject);
                 }
 
                 if (exitingTutorial)
