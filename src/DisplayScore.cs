@@ -45,31 +45,31 @@ public class DisplayScore : MonoBehaviour
 
 	private void DetermineCoinCountPosition()
 	{
-		int currentItem;
+		int digitCount;
 		Vector3 iconSize = coinIcon.bounds.size;
 
 		if (currentCoinCount >= 0 && currentCoinCount < 10)
 		{
-			currentItem = 1;
+			digitCount = 1;
 		}
 		else if (currentCoinCount >= 10 && currentCoinCount < 100)
 		{
-			currentItem = 2;
+			digitCount = 2;
 		}
 		else if (currentCoinCount >= 100 && currentCoinCount < 1000)
 		{
-			currentItem = 3;
+			digitCount = 3;
 		}
 		else if (currentCoinCount >= 1000 && currentCoinCount < 10000)
 		{
-			currentItem = 4;
+			digitCount = 4;
 		}
 		else
 		{
-			currentItem = 5;
+			digitCount = 5;
 		}
 
-		switch (currentItem)
+		switch (digitCount)
 		{
 			case 1:
 				coinCountContainer.transform.localPosition = new Vector3(-iconSize.x * 0.7F, 0F, -0.5F);
