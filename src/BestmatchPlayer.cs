@@ -555,7 +555,7 @@ public class BestmatchPlayer : MonoBehaviour
     {
         int matchCount = FindMatchCount();
         int calculatedScore = matchMultiplier * matchCount +
-            bonusMultiplier * (int)Mathf.Pow(((float)matchCount - minMatch), 2);
+            bonusMultiplier * (int)Mathf.Pow(matchCount - minMatch, 2);
         calculatedScore = calculatedScore * (int)Mathf.Pow(roundMultiplier, matchRound - 1);
 
         return calculatedScore;

@@ -208,7 +208,7 @@ public class GameController : MonoBehaviour
 
 	public static double DeviceAspectRatio()
 	{
-		double deviceAspectRatio = (double)Screen.height / (double)Screen.width;
+		double deviceAspectRatio = (double)Screen.height / Screen.width;
 		return deviceAspectRatio;
 	}
 }

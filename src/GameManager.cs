@@ -506,7 +506,7 @@ public class GameManager : MonoBehaviour
         {
             for (int j = 0; j < gridWidth; j++)
             {
-                freeGrids.Add(new Vector2((float)j, (float)i));
+                freeGrids.Add(new Vector2(j, i));
             }
         }
 
@@ -522,22 +522,22 @@ public class GameManager : MonoBehaviour
 
             if (xPos - 1 >= 0)
             {
-                neighborseOfFilledInGrid.Add(new Vector2((float)(xPos - 1), (float)yPos));
+                neighborseOfFilledInGrid.Add(new Vector2(xPos - 1, yPos));
             }
 
             if (xPos + 1 < gridWidth)
             {
-                neighborseOfFilledInGrid.Add(new Vector2((float)(xPos + 1), (float)yPos));
+                neighborseOfFilledInGrid.Add(new Vector2(xPos + 1, yPos));
             }
 
             if (yPos - 1 >= 0)
             {
-                neighborseOfFilledInGrid.Add(new Vector2((float)xPos, (float)(yPos - 1)));
+                neighborseOfFilledInGrid.Add(new Vector2(xPos, yPos - 1));
             }
 
             if (yPos + 1 < gridHeigth)
             {
-                neighborseOfFilledInGrid.Add(new Vector2((float)xPos, (float)(yPos + 1)));
+                neighborseOfFilledInGrid.Add(new Vector2(xPos, yPos + 1));
             }
 
             for (int j = 0; j < neighborseOfFilledInGrid.Count; j++)
@@ -1069,7 +1069,7 @@ public class GameManager : MonoBehaviour
     {
         int matchCount = FindMatchCount();
         int calculatedScore = matchMultiplier * matchCount +
-            bonusMultiplier * (int)Mathf.Pow(((float)matchCount - minMatch), 2);
+            bonusMultiplier * (int)Mathf.Pow(matchCount - minMatch, 2);
         calculatedScore = calculatedScore * (int)Mathf.Pow(roundMultiplier, matchRound - 1);
 
         return calculatedScore;
