@@ -417,12 +417,9 @@ public class BM_RingObjectController : MonoBehaviour
     /// </summary>
     public void UpdateRing()
     {
-        // Get the color of the innerCircle.
-        int color = innerCircleColor;
-
         // Move the innerCircle color to the outerColor.
-        outerRingRend.color = BestmatchPlayer.instance.colorArray[color];
-        outerRingColor = color;
+        outerRingRend.color = BestmatchPlayer.instance.colorArray[innerCircleColor];
+        outerRingColor = innerCircleColor;
 
         // Set the inner circle's color 0 (white).
         innerCircleRend.color = BestmatchPlayer.instance.colorArray[0];
@@ -445,9 +442,7 @@ public class BM_RingObjectController : MonoBehaviour
         BestmatchPlayer.instance.ringsOnBoard.Remove(this);
 
         // Remove this ring from the 2D array that holds the locations.
-        int x = xCoord;
-        int y = yCoord;
-        BestmatchPlayer.instance.ringsOnBoard2D[x, y] = null;
+        BestmatchPlayer.instance.ringsOnBoard2D[xCoord, yCoord] = null;
 
         // Since there is no in this grid cell, set the remove from the cell.
         gM.ringWithin = null;

@@ -1487,9 +1487,6 @@ public class GameManager : MonoBehaviour
 
     void WriteBestMatchSetup()
     {
-        int colorIndexTemp;
-        int colorIndexTemp2;
-
         bestMatchSetup.matchScore = tempMatchScore;
         bestMatchSetup.matchThereIsGift = tempMatchThereIsGift;
         bestMatchSetup.matchGiftOpened = tempMatchGiftOpened;
@@ -1511,17 +1508,14 @@ public class GameManager : MonoBehaviour
         bestMatchSetup.matchSavedUpcomingRing = new int[4, 3];
         for (int i = 1; i < 4; i++)
         {
-            colorIndexTemp = tempMatchSavedUpcomingRing[i, 1];
-            colorIndexTemp2 = tempMatchSavedUpcomingRing[i, 2];
             bestMatchSetup.matchSavedUpcomingRing[i, 0] = i;
-            bestMatchSetup.matchSavedUpcomingRing[i, 1] = colorIndexTemp;
-            bestMatchSetup.matchSavedUpcomingRing[i, 2] = colorIndexTemp2;
+            bestMatchSetup.matchSavedUpcomingRing[i, 1] = tempMatchSavedUpcomingRing[i, 1];
+            bestMatchSetup.matchSavedUpcomingRing[i, 2] = tempMatchSavedUpcomingRing[i, 2];
         }
 
         for (int i = 0; i < 4; i++)
         {
-            colorIndexTemp = tempMatchDroppedRing[i];
-            bestMatchSetup.matchDroppedRing[i] = colorIndexTemp;
+            bestMatchSetup.matchDroppedRing[i] = tempMatchDroppedRing[i];
         }
     }
 }

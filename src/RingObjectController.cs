@@ -288,9 +288,8 @@ public class RingObjectController : MonoBehaviour
 
     public void UpdateRing ()
     {
-        int tmpID = innerCircleColor;
-        outerRingRend.color = GameManager.instance.colorArray[tmpID];
-        outerRingColor = tmpID;
+        outerRingRend.color = GameManager.instance.colorArray[innerCircleColor];
+        outerRingColor = innerCircleColor;
 
         innerCircleRend.color = GameManager.instance.colorArray[0];
         innerCircleColor = 0;
@@ -305,9 +304,7 @@ public class RingObjectController : MonoBehaviour
         }
 
         GameManager.instance.ringsOnBoard.Remove(this);
-        int x = xCoord;
-        int y = yCoord;
-        GameManager.instance.ringsOnBoard2D[x, y] = null;
+        GameManager.instance.ringsOnBoard2D[xCoord, yCoord] = null;
 
         gM.ringWithin = null;
         gM.collider.enabled = true;
