@@ -25,7 +25,7 @@ public class BM_Button : MonoBehaviour {
     }
 
     /// <summary>
-    /// Item to touch keeps the action for the case of Destroy.
+    /// We unregister the On_TouchStart function when the object is destroyed, too.
     /// </summary>
     private void OnDestroy()
     {

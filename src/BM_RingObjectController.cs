@@ -167,7 +167,7 @@ public class BM_RingObjectController : MonoBehaviour
     }
 
     /// <summary>
-    /// Item to touch keeps the action for the case of Destroy.
+    /// We unregister the Explode function when the object is destroyed, too.
     /// </summary>
     private void OnDestroy()
     {

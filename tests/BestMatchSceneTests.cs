@@ -4,7 +4,7 @@ using Xunit;
 using static Play;
 
 /// <summary>
-/// BestMatchScene's jobs: the replay of the recorded best chain and the menu.
+/// BestMatchScene: the replay of the recorded best chain and the menu.
 /// </summary>
 public class BestMatchSceneTests
 {

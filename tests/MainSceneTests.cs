@@ -4,7 +4,7 @@ using Xunit;
 using static Play;
 
 /// <summary>
-/// MainScene's jobs, played as a player plays them.
+/// MainScene, played as a player plays it.
 /// </summary>
 public class MainSceneTests
 {

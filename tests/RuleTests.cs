@@ -8,7 +8,7 @@ using Xunit;
 using static Play;
 
 /// <summary>
-/// Rules the jobs rest on: the colours of new rings and the saves' loader.
+/// Rules the game rests on: the colours of new rings and the saves' loader.
 /// </summary>
 public class RuleTests
 {
