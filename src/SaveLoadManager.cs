@@ -258,50 +258,50 @@ public static class SaveLoadManager{
             formatter.Binder = new SaveDataBinder();
             using FileStream stream = new FileStream(Application.persistentDataPath + "/bestMatch.sav", FileMode.Open);
 
-            MatchSetup tmp = formatter.Deserialize(stream) as MatchSetup;
+            MatchSetup matchSetup = formatter.Deserialize(stream) as MatchSetup;
             stream.Close();
 
-            BestmatchPlayer.instance.score = tmp.matchScore;
+            BestmatchPlayer.instance.score = matchSetup.matchScore;
 
-            BestmatchPlayer.instance.thereIsGift = tmp.matchThereIsGift;
-            BestmatchPlayer.instance.giftOpened = tmp.matchGiftOpened;
-            BestmatchPlayer.instance.brushWillBeUsed = tmp.matchBrushWillBeUsed;
-            BestmatchPlayer.instance.matchChainLength = tmp.matchChainLength;
-            BestmatchPlayer.instance.matchChainScore = tmp.matchChainScore;
+            BestmatchPlayer.instance.thereIsGift = matchSetup.matchThereIsGift;
+            BestmatchPlayer.instance.giftOpened = matchSetup.matchGiftOpened;
+            BestmatchPlayer.instance.brushWillBeUsed = matchSetup.matchBrushWillBeUsed;
+            BestmatchPlayer.instance.matchChainLength = matchSetup.matchChainLength;
+            BestmatchPlayer.instance.matchChainScore = matchSetup.matchChainScore;
 
-            if (tmp.matchThereIsGift)
+            if (matchSetup.matchThereIsGift)
             {
-                BestmatchPlayer.instance.giftIndex = tmp.matchGiftIndex;
+                BestmatchPlayer.instance.giftIndex = matchSetup.matchGiftIndex;
             }
             else
             {
-                BestmatchPlayer.instance.giftScore = tmp.matchGiftScore;
+                BestmatchPlayer.instance.giftScore = matchSetup.matchGiftScore;
             }
 
-            BestmatchPlayer.instance.trashPrice = tmp.matchTrashPrice;
+            BestmatchPlayer.instance.trashPrice = matchSetup.matchTrashPrice;
 
-            BestmatchPlayer.instance.savedRing = new int[tmp.matchSavedRing.GetLength(0), 4];
-            for (int i = 0; i < tmp.matchSavedRing.GetLength(0); i++)
+            BestmatchPlayer.instance.savedRing = new int[matchSetup.matchSavedRing.GetLength(0), 4];
+            for (int i = 0; i < matchSetup.matchSavedRing.GetLength(0); i++)
             {
-                BestmatchPlayer.instance.savedRing[i, 0] = tmp.matchSavedRing[i, 0];
-                BestmatchPlayer.instance.savedRing[i, 1] = tmp.matchSavedRing[i, 1];
-                BestmatchPlayer.instance.savedRing[i, 2] = tmp.matchSavedRing[i, 2];
-                BestmatchPlayer.instance.savedRing[i, 3] = tmp.matchSavedRing[i, 3];
+                BestmatchPlayer.instance.savedRing[i, 0] = matchSetup.matchSavedRing[i, 0];
+                BestmatchPlayer.instance.savedRing[i, 1] = matchSetup.matchSavedRing[i, 1];
+                BestmatchPlayer.instance.savedRing[i, 2] = matchSetup.matchSavedRing[i, 2];
+                BestmatchPlayer.instance.savedRing[i, 3] = matchSetup.matchSavedRing[i, 3];
             }
 
             BestmatchPlayer.instance.savedUpcomingRing = new int[4, 3];
             for (int i = 1; i < 4; i++)
             {
-                BestmatchPlayer.instance.savedUpcomingRing[i, 0] = tmp.matchSavedUpcomingRing[i, 0];
-                BestmatchPlayer.instance.savedUpcomingRing[i, 1] = tmp.matchSavedUpcomingRing[i, 1];
-                BestmatchPlayer.instance.savedUpcomingRing[i, 2] = tmp.matchSavedUpcomingRing[i, 2];
+                BestmatchPlayer.instance.savedUpcomingRing[i, 0] = matchSetup.matchSavedUpcomingRing[i, 0];
+                BestmatchPlayer.instance.savedUpcomingRing[i, 1] = matchSetup.matchSavedUpcomingRing[i, 1];
+                BestmatchPlayer.instance.savedUpcomingRing[i, 2] = matchSetup.matchSavedUpcomingRing[i, 2];
             }
 
             BestmatchPlayer.instance.savedDroppedRing = new int[4];
-            BestmatchPlayer.instance.savedDroppedRing[0] = tmp.matchDroppedRing[0];
-            BestmatchPlayer.instance.savedDroppedRing[1] = tmp.matchDroppedRing[1];
-            BestmatchPlayer.instance.savedDroppedRing[2] = tmp.matchDroppedRing[2];
-            BestmatchPlayer.instance.savedDroppedRing[3] = tmp.matchDroppedRing[3];
+            BestmatchPlayer.instance.savedDroppedRing[0] = matchSetup.matchDroppedRing[0];
+            BestmatchPlayer.instance.savedDroppedRing[1] = matchSetup.matchDroppedRing[1];
+            BestmatchPlayer.instance.savedDroppedRing[2] = matchSetup.matchDroppedRing[2];
+            BestmatchPlayer.instance.savedDroppedRing[3] = matchSetup.matchDroppedRing[3];
 
             BestmatchPlayer.instance.LoadBestMatchSetup();
         }
@@ -325,50 +325,50 @@ public static class SaveLoadManager{
             formatter.Binder = new SaveDataBinder();
             using FileStream stream = new FileStream(Application.persistentDataPath + "/allTimeBestMatch.sav", FileMode.Open);
 
-            MatchSetup tmp = formatter.Deserialize(stream) as MatchSetup;
+            MatchSetup matchSetup = formatter.Deserialize(stream) as MatchSetup;
             stream.Close();
 
-            BestmatchPlayer.instance.score = tmp.matchScore;
+            BestmatchPlayer.instance.score = matchSetup.matchScore;
 
-            BestmatchPlayer.instance.thereIsGift = tmp.matchThereIsGift;
-            BestmatchPlayer.instance.giftOpened = tmp.matchGiftOpened;
-            BestmatchPlayer.instance.brushWillBeUsed = tmp.matchBrushWillBeUsed;
-            BestmatchPlayer.instance.matchChainLength = tmp.matchChainLength;
-            BestmatchPlayer.instance.matchChainScore = tmp.matchChainScore;
+            BestmatchPlayer.instance.thereIsGift = matchSetup.matchThereIsGift;
+            BestmatchPlayer.instance.giftOpened = matchSetup.matchGiftOpened;
+            BestmatchPlayer.instance.brushWillBeUsed = matchSetup.matchBrushWillBeUsed;
+            BestmatchPlayer.instance.matchChainLength = matchSetup.matchChainLength;
+            BestmatchPlayer.instance.matchChainScore = matchSetup.matchChainScore;
 
-            if (tmp.matchThereIsGift)
+            if (matchSetup.matchThereIsGift)
             {
-                BestmatchPlayer.instance.giftIndex = tmp.matchGiftIndex;
+                BestmatchPlayer.instance.giftIndex = matchSetup.matchGiftIndex;
             }
             else
             {
-                BestmatchPlayer.instance.giftScore = tmp.matchGiftScore;
+                BestmatchPlayer.instance.giftScore = matchSetup.matchGiftScore;
             }
 
-            BestmatchPlayer.instance.trashPrice = tmp.matchTrashPrice;
+            BestmatchPlayer.instance.trashPrice = matchSetup.matchTrashPrice;
 
-            BestmatchPlayer.instance.savedRing = new int[tmp.matchSavedRing.GetLength(0), 4];
-            for (int i = 0; i < tmp.matchSavedRing.GetLength(0); i++)
+            BestmatchPlayer.instance.savedRing = new int[matchSetup.matchSavedRing.GetLength(0), 4];
+            for (int i = 0; i < matchSetup.matchSavedRing.GetLength(0); i++)
             {
-                BestmatchPlayer.instance.savedRing[i, 0] = tmp.matchSavedRing[i, 0];
-                BestmatchPlayer.instance.savedRing[i, 1] = tmp.matchSavedRing[i, 1];
-                BestmatchPlayer.instance.savedRing[i, 2] = tmp.matchSavedRing[i, 2];
-                BestmatchPlayer.instance.savedRing[i, 3] = tmp.matchSavedRing[i, 3];
+                BestmatchPlayer.instance.savedRing[i, 0] = matchSetup.matchSavedRing[i, 0];
+                BestmatchPlayer.instance.savedRing[i, 1] = matchSetup.matchSavedRing[i, 1];
+                BestmatchPlayer.instance.savedRing[i, 2] = matchSetup.matchSavedRing[i, 2];
+                BestmatchPlayer.instance.savedRing[i, 3] = matchSetup.matchSavedRing[i, 3];
             }
 
             BestmatchPlayer.instance.savedUpcomingRing = new int[4, 3];
             for (int i = 1; i < 4; i++)
             {
-                BestmatchPlayer.instance.savedUpcomingRing[i, 0] = tmp.matchSavedUpcomingRing[i, 0];
-                BestmatchPlayer.instance.savedUpcomingRing[i, 1] = tmp.matchSavedUpcomingRing[i, 1];
-                BestmatchPlayer.instance.savedUpcomingRing[i, 2] = tmp.matchSavedUpcomingRing[i, 2];
+                BestmatchPlayer.instance.savedUpcomingRing[i, 0] = matchSetup.matchSavedUpcomingRing[i, 0];
+                BestmatchPlayer.instance.savedUpcomingRing[i, 1] = matchSetup.matchSavedUpcomingRing[i, 1];
+                BestmatchPlayer.instance.savedUpcomingRing[i, 2] = matchSetup.matchSavedUpcomingRing[i, 2];
             }
 
             BestmatchPlayer.instance.savedDroppedRing = new int[4];
-            BestmatchPlayer.instance.savedDroppedRing[0] = tmp.matchDroppedRing[0];
-            BestmatchPlayer.instance.savedDroppedRing[1] = tmp.matchDroppedRing[1];
-            BestmatchPlayer.instance.savedDroppedRing[2] = tmp.matchDroppedRing[2];
-            BestmatchPlayer.instance.savedDroppedRing[3] = tmp.matchDroppedRing[3];
+            BestmatchPlayer.instance.savedDroppedRing[0] = matchSetup.matchDroppedRing[0];
+            BestmatchPlayer.instance.savedDroppedRing[1] = matchSetup.matchDroppedRing[1];
+            BestmatchPlayer.instance.savedDroppedRing[2] = matchSetup.matchDroppedRing[2];
+            BestmatchPlayer.instance.savedDroppedRing[3] = matchSetup.matchDroppedRing[3];
 
             BestmatchPlayer.instance.LoadBestMatchSetup();
         }
